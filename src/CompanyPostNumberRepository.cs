@@ -96,11 +96,10 @@ namespace Valsadex.Data.Mongo
             }
             else
             {
-                // For an insert, the copies below go to this throwaway object, so the inserted
-                // document gets no LastUpdatedDate here.
-                existingPostNumber = new CompanyPostNumber();
+                // For an insert, the copies below land in the inserted object itself, so it gets
+                // its LastUpdatedDate too.
+                existingPostNumber = companyPostNumber;
 
-                existingPostNumber.CompanyId = companyPostNumber.Id;
                 companyPostNumber.CreatedDate = DateTime.Now;
                 writeModel = new InsertOneModel<CompanyPostNumber>(companyPostNumber);
             }

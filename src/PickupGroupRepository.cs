@@ -34,14 +34,14 @@ namespace Valsadex.Data.Mongo
         }
 
         /// <summary>
-        /// Reads the record with the highest Order. If no group exists, pickupGroup is whatever
-        /// GetLastRecord returns for no match, and Order is read from it.
+        /// Reads the record with the highest Order. If no group exists, GetLastRecord returns null
+        /// and the last order is 0.
         /// </summary>
         public async Task<int> GetLastPickupGroupOrder()
         {
             PickupGroup pickupGroup = await GetLastRecord(_ => true, f => f.Order);
 
-            return pickupGroup.Order;
+            return pickupGroup?.Order ?? 0;
         }
 
         /// <summary>

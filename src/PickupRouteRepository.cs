@@ -37,8 +37,7 @@ namespace Valsadex.Data.Mongo
         }
 
         /// <summary>
-        /// The update filter uses routeId, but the returned route is fetched by pickupRoute.Id; the
-        /// two ids point to the same route only when they are equal.
+        /// Updates the route routeId and returns that route as stored after the update.
         /// </summary>
         public async Task<PickupRoute> Update(PickupRoute pickupRoute, string companyId, string routeId)
         {
@@ -51,7 +50,7 @@ namespace Valsadex.Data.Mongo
 
             await Update(r => r.Id == routeId, updateDefinition);
 
-            return await Get(r => r.Id == pickupRoute.Id);
+            return await Get(r => r.Id == routeId);
         }
 
         public async Task UpdateStatus(string routeId, PickupRouteStatus status)

@@ -1,3 +1,4 @@
+using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using MongoDB.Bson.Serialization.Conventions;
 using MongoDB.Bson.Serialization.Serializers;
@@ -37,13 +38,14 @@ public class MongoDBContext : IMongoDBContext
                 {
                     cb.Subscribe<MongoDB.Driver.Core.Events.CommandStartedEvent>(e =>
                 {
+                    Console.WriteLine($"{e.CommandName}: {e.Command.ToJson()}");
                 });
                 };
             }
 
             mongoClient = new MongoClient(clientSetting);
 
-            Database = mongoClient.GetDatabase(clientSetting.Credential.Source);
+            Database = mongoClient.GetDatabase(databaseSettings.DatabaseName);
 
             BsonClassMap.RegisterClassMap<Entity>(e =>
             {
@@ -54,7 +56,7 @@ public class MongoDBContext : IMongoDBContext
                     .SetSerializer(new StringSerializer(MongoDB.Bson.BsonType.ObjectId));
             });
 
-            Database = mongoClient.GetDatabase(clientSetting.Credential.Source);
+            Database = mongoClient.GetDatabase(databaseSettings.DatabaseName);
         }
 
         Session = mongoClient.StartSession();

@@ -1,0 +1,8 @@
+using Valsadex.Domain.Models;
+
+namespace Valsadex.Data.API;
+
+public interface IOrderLogRepository
+{
+    Task<List<OrderLog>> GetAllByOrderId(string orderId);
+}

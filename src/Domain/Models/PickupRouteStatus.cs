@@ -1,0 +1,8 @@
+namespace Valsadex.Domain.Models;
+
+public enum PickupRouteStatus
+{
+    Planned,
+    OnGoing,
+    Completed
+}
