@@ -6,13 +6,11 @@ namespace Valsadex.Data.Mongo.Tests;
 
 public class CompanyRepositoryTests
 {
-    private static string NewId() => Guid.NewGuid().ToString();
-
     [Fact]
     public async Task Cars_are_found_by_exact_colour()
     {
         var cars = new CarRepository(Database.Context);
-        string colour = NewId();
+        string colour = Database.NewId();
         await cars.Add(new List<Car> { new() { Color = colour }, new() { Color = colour.ToUpperInvariant() }, new() { Color = colour } });
 
         Assert.Equal(2, (await cars.GetAllByColor(colour)).Count);
@@ -36,7 +34,7 @@ public class CompanyRepositoryTests
     public async Task Pickup_groups_are_linked_to_companies_and_unlinked()
     {
         var links = new CompanyPickupGroupRepository(Database.Context);
-        string company = NewId(), other = NewId(), group = NewId(), shared = NewId();
+        string company = Database.NewId(), other = Database.NewId(), group = Database.NewId(), shared = Database.NewId();
         await links.AddGroupTocompany(company, group);
         await links.AddGroupTocompany(company, group);
         await links.AddGroupTocompany(company, shared);
@@ -55,7 +53,7 @@ public class CompanyRepositoryTests
     public async Task Postal_codes_are_updated_when_stored_and_inserted_when_new_in_one_call()
     {
         var postNumbers = new CompanyPostNumberRepository(Database.Context);
-        string company = NewId();
+        string company = Database.NewId();
         await postNumbers.Add(company, new List<CompanyPostNumber> { new() { Postnummer = "2000", Kategori = "G" }, new() { Postnummer = "0150", Kategori = "G" } });
         var stored = (await postNumbers.GetAllByCompanyId(company)).First();
 
@@ -91,10 +89,10 @@ public class CompanyRepositoryTests
     public async Task Sms_setting_is_found_by_company_and_update_returns_the_same_instance()
     {
         ICompanySmsSettingRepository settings = new CompanySmsSettingRepository(Database.Context);
-        var setting = await ((CompanySmsSettingRepository)settings).Add(new CompanySmsSetting { CompanyId = NewId() });
+        var setting = await ((CompanySmsSettingRepository)settings).Add(new CompanySmsSetting { CompanyId = Database.NewId() });
         Assert.Equal(setting.Id, (await settings.GetByCompanyId(setting.CompanyId)).Id);
 
-        setting.CompanyId = NewId();
+        setting.CompanyId = Database.NewId();
         Assert.Same(setting, await settings.Update(setting));
         Assert.Equal(setting.Id, (await settings.GetByCompanyId(setting.CompanyId)).Id);
     }
@@ -103,7 +101,7 @@ public class CompanyRepositoryTests
     public async Task Memberships_carry_rights_that_are_set_read_and_removed()
     {
         var members = new CompanyUserRespoitory(Database.Context);
-        string company = NewId(), admin = NewId(), driver = NewId();
+        string company = Database.NewId(), admin = Database.NewId(), driver = Database.NewId();
         await members.Add(new CompanyUser { CompanyId = company, UserId = admin });
         await members.Add(new CompanyUser { CompanyId = company, UserId = driver });
 
@@ -127,14 +125,14 @@ public class CompanyRepositoryTests
     public async Task Overall_rights_merge_admin_and_pickup_rights_across_companies()
     {
         var members = new CompanyUserRespoitory(Database.Context);
-        string none = NewId(), admin = NewId(), driver = NewId(), both = NewId();
+        string none = Database.NewId(), admin = Database.NewId(), driver = Database.NewId(), both = Database.NewId();
         await members.Add(new List<CompanyUser>
         {
-            new() { CompanyId = NewId(), UserId = none },
-            new() { CompanyId = NewId(), UserId = admin, IsCompanyAdmin = true },
-            new() { CompanyId = NewId(), UserId = driver, IsPickupUser = true },
-            new() { CompanyId = NewId(), UserId = both, IsCompanyAdmin = true },
-            new() { CompanyId = NewId(), UserId = both, IsPickupUser = true }
+            new() { CompanyId = Database.NewId(), UserId = none },
+            new() { CompanyId = Database.NewId(), UserId = admin, IsCompanyAdmin = true },
+            new() { CompanyId = Database.NewId(), UserId = driver, IsPickupUser = true },
+            new() { CompanyId = Database.NewId(), UserId = both, IsCompanyAdmin = true },
+            new() { CompanyId = Database.NewId(), UserId = both, IsPickupUser = true }
         });
 
         async Task<(bool, bool)> Rights(string user)

@@ -23,4 +23,9 @@ public static class Database
     };
 
     public static readonly MongoDBContext Context = new(Settings);
+
+    /// <summary>
+    /// A value of the calling test's own, so that tests don't see each other's data.
+    /// </summary>
+    public static string NewId() => Guid.NewGuid().ToString();
 }

@@ -6,15 +6,13 @@ namespace Valsadex.Data.Mongo.Tests;
 
 public class PickupRepositoryTests
 {
-    private static string NewId() => Guid.NewGuid().ToString();
-
     [Fact]
     public async Task Order_images_are_listed_and_found_by_order()
     {
         var images = new OrderImageRepository(Database.Context);
         await images.DeleteAllByCriteria(_ => true);
-        string order = NewId();
-        await images.Add(new List<OrderImage> { new() { OrderId = order }, new() { OrderId = NewId() }, new() { OrderId = order } });
+        string order = Database.NewId();
+        await images.Add(new List<OrderImage> { new() { OrderId = order }, new() { OrderId = Database.NewId() }, new() { OrderId = order } });
 
         Assert.Equal(3, (await images.GetAll()).Count);
         Assert.Equal(2, (await images.GetByOrderId(order)).Count);
@@ -24,11 +22,11 @@ public class PickupRepositoryTests
     public async Task Issue_messages_are_found_by_order_and_the_latest_is_the_newest()
     {
         var messages = new OrderIssueMessageRepository(Database.Context);
-        string order = NewId();
+        string order = Database.NewId();
         await messages.Add(new OrderIssueMessage { OrderId = order });
         await Task.Delay(5);
         var latest = await messages.Add(new OrderIssueMessage { OrderId = order });
-        await messages.Add(new OrderIssueMessage { OrderId = NewId() });
+        await messages.Add(new OrderIssueMessage { OrderId = Database.NewId() });
 
         Assert.Equal(2, (await messages.GetAllByOrderId(order)).Count);
         Assert.Equal(latest.Id, (await messages.GetLatest(order)).Id);
@@ -38,8 +36,8 @@ public class PickupRepositoryTests
     public async Task Order_logs_are_found_by_order()
     {
         var logs = new OrderLogRepository(Database.Context);
-        string order = NewId();
-        await logs.Add(new List<OrderLog> { new() { PickupOrderId = order }, new() { PickupOrderId = order }, new() { PickupOrderId = NewId() } });
+        string order = Database.NewId();
+        await logs.Add(new List<OrderLog> { new() { PickupOrderId = order }, new() { PickupOrderId = order }, new() { PickupOrderId = Database.NewId() } });
 
         Assert.Equal(2, (await logs.GetAllByOrderId(order)).Count);
     }
@@ -49,7 +47,7 @@ public class PickupRepositoryTests
     {
         var orders = new OrdersRepository(Database.Context);
         await orders.DeleteAllByCriteria(_ => true);
-        string company = NewId(), route = NewId(), otherCompany = NewId();
+        string company = Database.NewId(), route = Database.NewId(), otherCompany = Database.NewId();
         var first = await orders.Add(new PickupOrder { PickupCompanyId = company, Status = PickupOrderStatus.New });
         var second = await orders.Add(new PickupOrder { PickupCompanyId = company, Status = PickupOrderStatus.New });
         var unrouted = await orders.Add(new PickupOrder { PickupCompanyId = company, Status = PickupOrderStatus.New });
@@ -115,7 +113,7 @@ public class PickupRepositoryTests
     public async Task Routes_are_found_updated_and_pending_while_not_completed()
     {
         var routes = new PickupRouteRepository(Database.Context);
-        string company = NewId(), driver = NewId(), otherCompany = NewId();
+        string company = Database.NewId(), driver = Database.NewId(), otherCompany = Database.NewId();
         var completed = await routes.Add(new PickupRoute { CompanyId = company, Driver = driver, Status = PickupRouteStatus.Completed });
         Assert.False(await routes.HasPendingPickupRoutes(driver));
         var withoutStatus = await routes.Add(new PickupRoute { CompanyId = company, Driver = driver });

@@ -9,7 +9,7 @@ public class UserRepositoryTests
     public async Task Security_code_is_created_then_updated_by_mobile()
     {
         var codes = new SecurityCodeRespository(Database.Context);
-        string mobile = Guid.NewGuid().ToString();
+        string mobile = Database.NewId();
         await codes.CreateOrUpdateByMobile(new SecurityCode { Mobile = mobile, OTP = "1111" });
         await codes.CreateOrUpdateByMobile(new SecurityCode { Mobile = mobile, OTP = "2222" });
 

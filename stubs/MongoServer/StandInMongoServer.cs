@@ -171,9 +171,10 @@ public sealed class StandInMongoServer : IDisposable
 
     private List<BsonDocument> Collection(BsonDocument command)
     {
-        if (!collections.TryGetValue(Namespace(command), out var collection))
+        string name = Namespace(command);
+        if (!collections.TryGetValue(name, out var collection))
         {
-            collections[Namespace(command)] = collection = new List<BsonDocument>();
+            collections[name] = collection = new List<BsonDocument>();
         }
         return collection;
     }
