@@ -238,14 +238,16 @@ public sealed class StandInMongoServer : IDisposable
         {
             var statement = statements[index].AsBsonDocument;
             var update = statement["u"].AsBsonDocument;
-            var matches = Matching(collection, statement["q"]).ToList();
-            if (!statement.GetValue("multi", false).ToBoolean()) matches = matches.Take(1).ToList();
+            var matches = Matching(collection, statement["q"]);
+            if (!statement.GetValue("multi", false).ToBoolean()) matches = matches.Take(1);
+            int found = 0;
             foreach (var document in matches)
             {
-                matched++;
+                found++;
                 if (Apply(document, update)) modified++;
             }
-            if (matches.Count == 0 && statement.GetValue("upsert", false).ToBoolean())
+            matched += found;
+            if (found == 0 && statement.GetValue("upsert", false).ToBoolean())
             {
                 var document = new BsonDocument("_id", update.GetValue("_id", ObjectId.GenerateNewId()));
                 Apply(document, update);
