@@ -13,6 +13,8 @@ public class MongoDBContext : IMongoDBContext
     public MongoDBContext(DatabaseSettings databaseSettings)
     {
       
+        // One lock around the static setup, so contexts built at the same time run it once.
+        lock (setupLock)
         if (mongoClient is null)
         {
             //Default mongo bool value is false, so setting IgnoreIfDefault only works for true properties
@@ -62,6 +64,7 @@ public class MongoDBContext : IMongoDBContext
         Session = mongoClient.StartSession();
     }
 
+    private static readonly object setupLock = new();
     private static IMongoClient? mongoClient { get; set; }
     internal static IMongoDatabase? Database { get; private set; }
     public IClientSessionHandle? Session { get; private set; }
