@@ -40,13 +40,12 @@ namespace Valsadex.Data.Mongo
 
         public Task<List<PickupOrder>> GetAllInStatus(PickupOrderStatus status)
         {
-            // Status is compared as int on both sides so the filter matches the stored enum value.
-            return GetAll(o => (int)o.Status == (int)status);
+            return GetAll(o => o.Status == status);
         }
 
         public Task<List<PickupOrder>> GetAllNotInStatus(PickupOrderStatus status)
         {
-            return GetAll(o => (int)o.Status != (int)status);
+            return GetAll(o => o.Status != status);
         }
 
         /// <summary>
@@ -55,7 +54,7 @@ namespace Valsadex.Data.Mongo
         /// </summary>
         public Task<List<PickupOrder>> GetAllNotInStatus(PickupOrderStatus status, string routeId)
         {
-            return GetAll(o => o.PickupRouteId == routeId && (int)o.Status != (int)status);
+            return GetAll(o => o.PickupRouteId == routeId && o.Status != status);
         }
 
         public Task<List<PickupOrder>> GetAllUnhandledForCompany(string companyId)
