@@ -22,12 +22,12 @@ namespace Valsadex.Data.Mongo
         /// </summary>
         public Task<CompanyPickupGroup> AddGroupTocompany(string companyId, string groupId)
         {
-            var company = new CompanyPickupGroup()
+            var companyPickupGroup = new CompanyPickupGroup()
             {
                 CompanyId = companyId,
                 GroupId = groupId
             };
-            return Add(company);
+            return Add(companyPickupGroup);
         }
 
         public Task<List<CompanyPickupGroup>> GetAllByCompanyId(string companyId)

@@ -42,7 +42,7 @@ namespace Valsadex.Data.Mongo
                 var newPostalNumbers = companyPostNumbers.Select(p => p.Postnummer);
                 // Loads the stored rows for these codes in one query, so each item is matched in
                 // memory instead of with a query of its own.
-                var existingPostNumbers = await GetByIds(newPostalNumbers, companyId);
+                var existingPostNumbers = await GetByPostNumbers(newPostalNumbers, companyId);
 
                 foreach (var companyPostNumber in companyPostNumbers)
                 {
@@ -72,9 +72,9 @@ namespace Valsadex.Data.Mongo
             }
         }
 
-        private Task<List<CompanyPostNumber>> GetByIds(IEnumerable<string> ids, string companyId)
+        private Task<List<CompanyPostNumber>> GetByPostNumbers(IEnumerable<string> postNumbers, string companyId)
         {
-            return GetAll(p => p.CompanyId.Equals(companyId) && ids.Contains(p.Postnummer));
+            return GetAll(p => p.CompanyId.Equals(companyId) && postNumbers.Contains(p.Postnummer));
         }
 
         /// <summary>
